@@ -115,7 +115,7 @@ namespace FTPOverHttpServer
                             // Open log.
                             case ConsoleKey.L:
 
-                                Process.Start(LogFile.FullName);
+                                Process.Start(new ProcessStartInfo(LogFile.FullName) { UseShellExecute = true });
 
                                 break;
 
@@ -258,9 +258,8 @@ namespace FTPOverHttpServer
 
         private static void Restart()
         {
-            // Trim strips backslashes, quotes and spaces only from the two ends of the command
-            // line, so anything in between is passed to Process.Start unchanged.
-            string cmd = Environment.CommandLine.Trim('\\', '"', ' ');
+            // ProcessPath names the program's own executable, not the dll that CommandLine names.
+            string cmd = Environment.ProcessPath;
             Process.Start(cmd);
             // Kill ends the process at once, so the finally block in Main never runs after a
             // restart: Server.Close is not called and no "Closed." line is logged.
