@@ -227,14 +227,14 @@ namespace FTPOverHttpServer
 
             if ((result = client.Connect(0)))
             {
-                string c_CWD = null;
-                DirectoryListingType d_Type = DirectoryListingType.Unknown;
+                string listing = null;
+                DirectoryListingType listingType = DirectoryListingType.Unknown;
 
                 // At depth 0 this is the returned result. At higher depths it is overwritten by
                 // ListDirectory and the recursive calls.
-                result = client.ListDirectoryRaw(path, out c_CWD, out d_Type);
+                result = client.ListDirectoryRaw(path, out listing, out listingType);
 
-                Console.WriteLine(c_CWD);
+                Console.WriteLine(listing);
 
                 if (recurseDepth > 0)
                 {
