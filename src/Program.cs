@@ -72,7 +72,7 @@ namespace FTPOverHttpServer
                                                         new Uri(Settings.Default.FtpServerURI));
 
                     Server.RequestReceived += Server_RequestReceived;
-                    Server.ResponseComplete += Server_RequestComplete;
+                    Server.ResponseComplete += Server_ResponseComplete;
                     Server.MessageLog += MessageLog;
 
                     // Starts server in a background thread.
@@ -320,7 +320,7 @@ namespace FTPOverHttpServer
 
         #region Server Handlers
 
-        static void Server_RequestComplete(object sender, HttpResponseCompleteArgs e)
+        static void Server_ResponseComplete(object sender, HttpResponseCompleteArgs e)
         {
             // The reply message carries line breaks as literal \r and \n text, which are turned
             // back into real breaks for display.
