@@ -227,8 +227,8 @@ namespace FTPOverHttpServer
 
             if ((result = client.Connect(0)))
             {
-                string listing = null;
-                DirectoryListingType listingType = DirectoryListingType.Unknown;
+                string listing;
+                DirectoryListingType listingType;
 
                 // At depth 0 this is the returned result. At higher depths it is overwritten by
                 // ListDirectory and the recursive calls.
@@ -238,7 +238,7 @@ namespace FTPOverHttpServer
 
                 if (recurseDepth > 0)
                 {
-                    List<FtpStorage> items = new List<FtpStorage>();
+                    List<FtpStorage> items;
 
                     if ((result = client.ListDirectory(path, out items)))
                     {
@@ -259,8 +259,7 @@ namespace FTPOverHttpServer
         private static void Restart()
         {
             // ProcessPath names the program's own executable, not the dll that CommandLine names.
-            string cmd = Environment.ProcessPath;
-            Process.Start(cmd);
+            Process.Start(Environment.ProcessPath);
             // Kill ends the process at once, so the finally block in Main never runs after a
             // restart: Server.Close is not called and no "Closed." line is logged.
             Process.GetCurrentProcess().Kill();
